@@ -1,0 +1,114 @@
+using System;
+using System.Net.WebSockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using FenriZa.Client.Messages;
+using log4net;
+using Solnotec.Core.Communication.Interfaces;
+using Solnotec.PSES.Common.Json;
+
+namespace FenriZa.Device.Comms
+{
+    public static class WebSocketHelper
+    {
+        private const int ReceiveChunkSize = 4096;
+        private const int SendChunkSize = 4096;
+        private static readonly ILog s_Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+        private static CancellationToken m_CancellationToken;
+        private static readonly CancellationTokenSource m_CancellationTokenSource = new CancellationTokenSource();
+
+        public static async Task SendMessageAsync(IClientCommunicator clientCommunicator,
+            DeviceEndPointMessage deviceEndPointMessage, Action updateLastConnected, string deviceId)
+        {
+            if (clientCommunicator == null)
+            {
+                throw new ArgumentNullException("clientCommunicator");
+            }
+
+            if (deviceEndPointMessage == null)
+            {
+                throw new ArgumentNullException("deviceEndPointMessage");
+            }
+
+            if (updateLastConnected == null)
+            {
+                throw new ArgumentNullException("updateLastConnected");
+            }
+
+            try
+            {
+                using (var ws = new ClientWebSocket())
+                {
+                    ws.Options.KeepAliveInterval = TimeSpan.FromMilliseconds(deviceEndPointMessage.Timeout);
+                    m_CancellationToken = m_CancellationTokenSource.Token;
+
+                    await ws.ConnectAsync(new Uri(deviceEndPointMessage.Address),
+                        m_CancellationToken);
+
+                    if (ws.State != WebSocketState.Open)
+                    {
+                        throw new Exception("Connection is not open.");
+                    }
+
+                    var messageBuffer = Encoding.UTF8.GetBytes(deviceEndPointMessage.Message);
+                    int messagesCount = (int) Math.Ceiling(((double) messageBuffer.Length/SendChunkSize));
+
+                    var stringResult = new StringBuilder();
+
+                    for (int i = 0; i < messagesCount; i++)
+                    {
+                        int offset = (SendChunkSize*i);
+                        int count = SendChunkSize;
+                        bool lastMessage = ((i + 1) == messagesCount);
+
+                        if ((count*(i + 1)) > messageBuffer.Length)
+                        {
+                            count = messageBuffer.Length - offset;
+                        }
+
+                        await ws.SendAsync(new ArraySegment<byte>(messageBuffer, offset, count),
+                            WebSocketMessageType.Text, lastMessage, m_CancellationToken);
+                        
+                        var buffer = new byte[ReceiveChunkSize];
+                        var result = await ReceiveData(ws, stringResult, buffer);
+                    }
+
+                    updateLastConnected();
+
+                    SendMessages.SendDeviceEndPointMessage(clientCommunicator, deviceId, stringResult.ToString(),
+                        deviceEndPointMessage.ReturnDeviceId, false);
+
+                    await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, string.Empty,
+                        CancellationToken.None);
+                }
+            }
+            catch (Exception ex)
+            {
+                s_Log.Fatal("Sending web socket message", ex);
+                updateLastConnected();
+
+                SendMessages.SendDeviceEndPointMessage(clientCommunicator, deviceId,
+                    "Sending web socket message: " + ex.Message, deviceEndPointMessage.ReturnDeviceId, true);
+            }
+        }
+
+        private static async Task<WebSocketReceiveResult> ReceiveData(ClientWebSocket ws, StringBuilder stringResult,
+            byte[] buffer)
+        {
+            var result = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), m_CancellationToken);
+            if (result.MessageType == WebSocketMessageType.Close)
+            {
+                await ws.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty,
+                    CancellationToken.None);
+            }
+            else
+            {
+                string str = Encoding.UTF8.GetString(buffer, 0, result.Count);
+                stringResult.Append(str);
+            }
+            return result;
+        }
+    }
+}
