@@ -192,7 +192,7 @@ namespace FenriZa.Client.Messages
                     ProcessSkinInformation(parsedData);
                     break;
 
-                case ClientMessages.CommandResultMessage:
+                case ClientMessages.CommandResult:
                     var commandResultIndex = data.IndexOf('|');
                     var commandResultMessage = data.Substring(commandResultIndex + 1);
                     if (!string.IsNullOrWhiteSpace(commandResultMessage))
@@ -201,7 +201,7 @@ namespace FenriZa.Client.Messages
                     }
                     else
                     {
-                        throw new MessageException(string.Format(CultureInfo.InvariantCulture, "Was expecting a message for {0}, but got no message", ClientMessages.CommandResultMessage));
+                        throw new MessageException(string.Format(CultureInfo.InvariantCulture, "Was expecting a message for {0}, but got no message", ClientMessages.CommandResult));
                     }
                     break;
 

@@ -16,7 +16,8 @@ namespace FenriZa.Device.Common
         private AutoResetEvent m_WaitEvent = new AutoResetEvent(false);
 
         private Thread m_Thread;
-        private bool m_IsRunning = false;
+        protected bool m_IsRunning = false;
+        protected Action m_UpdateLastConnected;
 
         protected DeviceEndPointMessageThread()
             : base()
