@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -89,7 +90,7 @@ namespace FenriZa.Tests
                 using (var connection = server.AcceptTcpClient())
                 {
                     WriteFrames(connection.GetStream());
-                    AssertEachFrameOnce(received);
+                    AssertEachFrameOnce(received, "one", "two", "three");
                 }
             }
             server.Stop();
@@ -103,9 +104,61 @@ namespace FenriZa.Tests
             using (var connection = new TcpClient("127.0.0.1", port))
             {
                 WriteFrames(connection.GetStream());
-                AssertEachFrameOnce(received);
+                AssertEachFrameOnce(received, "one", "two", "three");
             }
             listener.Stop();
+        }
+
+        [Fact]
+        public void ServerListenerRaisesAQuickBurstOnceEachAndInOrder()
+        {
+            var received = new BlockingCollection<string>();
+            var port = DeviceHarness.FreePort();
+            var listener = new ServerListener();
+            listener.DataReceived += (sender, e) =>
+            {
+                // The server is still busy with the first message when the others come in
+                if (e.Data == "label-0")
+                    Thread.Sleep(1000);
+                received.Add(e.Data);
+            };
+            listener.Start(port);
+            var labels = Enumerable.Range(0, 50).Select(i => "label-" + i).ToArray();
+            using (var connection = new TcpClient("127.0.0.1", port))
+            {
+                foreach (var label in labels)
+                {
+                    Write(connection.GetStream(), "\u0001" + label + "\u0002");
+                    Thread.Sleep(1);
+                }
+                AssertEachFrameOnce(received, labels);
+            }
+            listener.Stop();
+        }
+
+        [Fact]
+        public void ServerListenerStopsCleanlyWithAClientConnected()
+        {
+            var trace = new TraceLines();
+            Trace.Listeners.Add(trace);
+            for (var i = 0; i < 10; i++)
+            {
+                var connected = new ManualResetEventSlim();
+                var port = DeviceHarness.FreePort();
+                var listener = new ServerListener();
+                listener.ClientConnected += (sender, e) => connected.Set();
+                listener.Start(port);
+                using (new TcpClient("127.0.0.1", port))
+                {
+                    Assert.True(connected.Wait(DeviceHarness.Timeout));
+                    listener.Stop();
+                }
+            }
+            Thread.Sleep(500);
+            Trace.Listeners.Remove(trace);
+
+            // A failing AcceptCallback after Stop throws on and ends a program; the test host only keeps running
+            Assert.DoesNotContain(trace.Lines, line => line.StartsWith("AcceptCallback", StringComparison.Ordinal));
         }
 
         [Fact]
@@ -207,14 +260,23 @@ namespace FenriZa.Tests
             Write(stream, "ee\u0002");
         }
 
-        private static void AssertEachFrameOnce(BlockingCollection<string> received)
+        private static void AssertEachFrameOnce(BlockingCollection<string> received, params string[] frames)
         {
-            foreach (var expected in new[] { "one", "two", "three" })
+            foreach (var expected in frames)
             {
                 Assert.True(received.TryTake(out var message, DeviceHarness.Timeout));
                 Assert.Equal(expected, message);
             }
             Assert.False(received.TryTake(out _, TimeSpan.FromMilliseconds(500)));
+        }
+
+        private sealed class TraceLines : TraceListener
+        {
+            public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
+
+            public override void Write(string message) => Lines.Enqueue(message);
+
+            public override void WriteLine(string message) => Lines.Enqueue(message);
         }
 
         private sealed class SegmentItem : BaseSegmentMessageItem

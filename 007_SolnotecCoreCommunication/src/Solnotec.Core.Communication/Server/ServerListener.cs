@@ -78,8 +78,9 @@ namespace Solnotec.Core.Communication.Server
         {
             if(m_Server != null)
             {
-                m_Server.Stop();
+                TcpListener server = m_Server;
                 m_Server = null;
+                server.Stop();
             }
 
             Trace.Unindent();
@@ -145,8 +146,6 @@ namespace Solnotec.Core.Communication.Server
 
                         if(bytes > 0)
                         {
-                            stream.BeginRead(state.Buffer, 0, state.Buffer.Length, ReadCallback, state);
-
                             string data = Encoding.UTF8.GetString(state.Buffer, 0, bytes);
 
                             if(!string.IsNullOrEmpty(data))
@@ -183,6 +182,8 @@ namespace Solnotec.Core.Communication.Server
                                     }
                                 }
                             }
+
+                            stream.BeginRead(state.Buffer, 0, state.Buffer.Length, ReadCallback, state);
                         }
                         else
                         {
