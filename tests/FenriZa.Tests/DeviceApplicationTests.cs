@@ -6,7 +6,10 @@ using System.Threading;
 using System.Xml;
 using log4net;
 using log4net.Config;
+using FenriZa.Device.Comms;
+using Solnotec.Core.Communication.Client;
 using Solnotec.PSES.Common;
+using Solnotec.PSES.Common.Json;
 using Xunit;
 
 namespace FenriZa.Tests
@@ -58,6 +61,16 @@ namespace FenriZa.Tests
                 device.Send("NoSuchMessage");
                 device.Send("DeviceEndPointMessage|{\"DeviceEndPointType\":\"BOGUS\",\"ReturnDeviceId\":\"Server1\"}");
                 Assert.Equal("Heartbeat|LabelPrinters", device.Ask("Heartbeat"));
+            }
+
+            // An end point thread goes on to the next message after one it cannot process
+            var processed = new ManualResetEventSlim();
+            using (var thread = new TcpThread(new ClientCommunicator(), processed.Set, "LabelPrinters"))
+            {
+                thread.Start();
+                thread.Add(new DeviceEndPointMessage { ReturnDeviceId = "Server1" });
+                thread.Add(new DeviceEndPointMessage { DeviceEndPointType = "TCPRESPONSEREQUEST", Address = "127.0.0.1", Port = DeviceHarness.FreePort(), Message = "hello", ReturnDeviceId = "Server1" });
+                Assert.True(processed.Wait(DeviceHarness.Timeout));
             }
         }
 

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -66,6 +67,8 @@ namespace FenriZa.Tests
                 Assert.Equal(DeviceHarness.Answer("", false), device.AskEndPoint("LocalFileSystem", folder + "/F_{DATE}.txt", 0, ToBase64("file contents")));
                 var saved = Path.Combine(folder, "F_" + DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + ".TXT");
                 Assert.Equal("file contents", File.ReadAllText(saved));
+                Assert.Equal(DeviceHarness.Answer("", false), device.AskEndPoint("LocalFileSystem", folder + "/F_{DATE}.txt", 0, ToBase64("saved again")));
+                Assert.Equal("saved again", File.ReadAllText(saved));
 
                 Assert.Equal(DeviceHarness.Answer("Saving File: Cannot save file, Address field is empty", true), device.AskEndPoint("LOCALFILESYSTEM", "", 0, ToBase64("x")));
             }
@@ -90,18 +93,24 @@ namespace FenriZa.Tests
             farEnd.Start();
             Task.Run(() =>
             {
-                using (var client = farEnd.AcceptTcpClient())
+                for (var i = 0; i < 2; i++)
                 {
-                    var stream = client.GetStream();
-                    var buffer = new byte[1024];
-                    var reply = Encoding.UTF8.GetBytes("ACK " + Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)));
-                    stream.Write(reply, 0, reply.Length);
+                    using (var client = farEnd.AcceptTcpClient())
+                    {
+                        var stream = client.GetStream();
+                        var buffer = new byte[8192];
+                        var reply = Encoding.UTF8.GetBytes("ACK " + Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)));
+                        stream.Write(reply, 0, reply.Length);
+                    }
                 }
             });
 
             using (var device = new DeviceHarness())
             {
                 Assert.Equal(DeviceHarness.Answer("ACK héllo", false), device.AskEndPoint("TCPRESPONSEREQUEST", "127.0.0.1", ((IPEndPoint)farEnd.LocalEndpoint).Port, "héllo"));
+                // A reply longer than one read, with a character across the reads
+                var longMessage = new string('x', 4091) + "é" + new string('y', 1000);
+                Assert.Equal(DeviceHarness.Answer("ACK " + longMessage, false), device.AskEndPoint("TCPRESPONSEREQUEST", "127.0.0.1", ((IPEndPoint)farEnd.LocalEndpoint).Port, longMessage));
                 Assert.EndsWith("|True", device.AskEndPoint("TCPRESPONSEREQUEST", "127.0.0.1", DeviceHarness.FreePort(), "hello"));
             }
             farEnd.Stop();
@@ -113,13 +122,22 @@ namespace FenriZa.Tests
             using (var device = new DeviceHarness())
             {
                 Assert.Equal(DeviceHarness.Answer("Echo: HELLO DEVICE", false), device.AskEndPoint("WEBSOCKETRESPONSEREQUEST", "ws://127.0.0.1:18182", 0, "hello device"));
+
+                // A message and a reply longer than one chunk, with a character across the reply's chunks
+                var longMessage = new string('a', 4089) + "é" + new string('b', 1000);
+                Assert.Equal(DeviceHarness.Answer("Echo: " + longMessage.ToUpperInvariant(), false), device.AskEndPoint("WEBSOCKETRESPONSEREQUEST", "ws://127.0.0.1:18182", 0, longMessage));
+
+                // An end point that never answers is an error once the message's Timeout has passed
+                var silent = StartSilentWebSocket();
+                Assert.StartsWith("DeviceEndPointMessage|LabelPrinters|Sending web socket message: ", device.AskEndPoint("WEBSOCKETRESPONSEREQUEST", "ws://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port, 0, "hello"));
+                silent.Stop();
             }
         }
 
         [Fact]
         public void HttpClientQueuePostsTheDecodedMessageAndTheReadAnswersTheResponse()
         {
-            using (var farEnd = new HttpFarEnd())
+            using (var farEnd = new HttpFarEnd(500))
             using (var device = new DeviceHarness())
             {
                 var port = new Uri(farEnd.Url).Port;
@@ -129,6 +147,20 @@ namespace FenriZa.Tests
                 Assert.True(farEnd.Bodies.TryTake(out var body, DeviceHarness.Timeout));
                 Assert.Equal("queued", body);
                 Assert.Equal(DeviceHarness.Answer("POST:queued", false), ReadUntilAnswered(device, "HTTPCLIENTQUEUEREAD", 0));
+
+                // A fourth send while three are still in progress waits for one of them
+                for (var i = 0; i < 4; i++)
+                {
+                    device.Send("DeviceEndPointMessage|{\"DeviceEndPointType\":\"HTTPCLIENTQUEUESEND\",\"Address\":\"http://127.0.0.1\",\"Port\":" + port + ",\"Message\":\"" + ToBase64("queued " + i) + "\",\"ReturnDeviceId\":\"Server1\"}");
+                }
+                for (var i = 0; i < 4; i++)
+                {
+                    Assert.Equal(DeviceHarness.Answer("", false), device.Receive());
+                }
+                Assert.Equal(4, farEnd.Bodies.Count);
+
+                // An error status is an error
+                Assert.StartsWith("DeviceEndPointMessage|LabelPrinters|Sending http client queue send message: ", device.AskEndPoint("HTTPCLIENTQUEUESEND", "http://127.0.0.1", port, ToBase64("fail")));
             }
         }
 
@@ -138,21 +170,35 @@ namespace FenriZa.Tests
             using (var device = new DeviceHarness())
             {
                 var port = DeviceHarness.FreePort();
-                Assert.Equal(DeviceHarness.Answer("No client connected to the TCP server", false), device.AskEndPoint("TCPSERVERQUEUESEND", "", port, ToBase64("to client")));
+                var noClient = DeviceHarness.Answer("No client connected to the TCP server", true);
 
-                using (var client = new TcpClient("127.0.0.1", port))
+                // While its port is taken the server cannot open; it opens on a later message
+                var taken = new TcpListener(IPAddress.Any, port);
+                taken.Start();
+                Assert.Equal(noClient, device.AskEndPoint("TCPSERVERQUEUESEND", "", port, ToBase64("to client")));
+                taken.Stop();
+                Assert.Equal(noClient, device.AskEndPoint("TCPSERVERQUEUESEND", "", port, ToBase64("to client")));
+
+                // A second client once the first has gone
+                for (var round = 0; round < 2; round++)
                 {
-                    var sent = "";
-                    for (var i = 0; i < 50 && sent != DeviceHarness.Answer("", false); i++)
+                    using (var client = new TcpClient("127.0.0.1", port))
                     {
-                        Thread.Sleep(100);
-                        sent = device.AskEndPoint("TCPSERVERQUEUESEND", "", port, ToBase64("to client"));
-                    }
-                    var buffer = new byte[1024];
-                    Assert.Equal("to client", Encoding.UTF8.GetString(buffer, 0, client.GetStream().Read(buffer, 0, buffer.Length)));
+                        client.ReceiveTimeout = (int)DeviceHarness.Timeout.TotalMilliseconds;
+                        var sent = "";
+                        for (var i = 0; i < 50 && sent != DeviceHarness.Answer("", false); i++)
+                        {
+                            Thread.Sleep(100);
+                            sent = device.AskEndPoint("TCPSERVERQUEUESEND", "", port, ToBase64("to client"));
+                        }
+                        var buffer = new byte[1024];
+                        Assert.Equal("to client", Encoding.UTF8.GetString(buffer, 0, client.GetStream().Read(buffer, 0, buffer.Length)));
 
-                    client.GetStream().Write(Encoding.UTF8.GetBytes("from client"), 0, 11);
-                    Assert.Equal(DeviceHarness.Answer(ToBase64("from client"), false), ReadUntilAnswered(device, "TCPSERVERQUEUEREAD", port));
+                        client.GetStream().Write(Encoding.UTF8.GetBytes("from client"), 0, 11);
+                        Assert.Equal(DeviceHarness.Answer(ToBase64("from client"), false), ReadUntilAnswered(device, "TCPSERVERQUEUEREAD", port));
+                    }
+                    Thread.Sleep(500);
+                    Assert.Equal(noClient, device.AskEndPoint("TCPSERVERQUEUESEND", "", port, ToBase64("to client")));
                 }
             }
         }
@@ -169,6 +215,31 @@ namespace FenriZa.Tests
             Assert.False(threadManager.MaxThreadsReached);
         }
 
+        /// <summary>A WebSocket end point that takes the handshake, answers nothing and hangs up after 15 seconds</summary>
+        private static TcpListener StartSilentWebSocket()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var reader = new StreamReader(client.GetStream());
+                    var key = "";
+                    for (var line = reader.ReadLine(); !string.IsNullOrEmpty(line); line = reader.ReadLine())
+                    {
+                        if (line.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase))
+                            key = line.Substring(18).Trim();
+                    }
+                    var accept = Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+                    var response = Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n");
+                    client.GetStream().Write(response, 0, response.Length);
+                    Thread.Sleep(15000);
+                }
+            });
+            return listener;
+        }
+
         private static string ReadUntilAnswered(DeviceHarness device, string type, int port)
         {
             var answer = DeviceHarness.Answer("", false);
@@ -180,12 +251,12 @@ namespace FenriZa.Tests
             return answer;
         }
 
-        /// <summary>An HTTP end point that answers each request with its method and body</summary>
+        /// <summary>An HTTP end point that answers each request with its method and body after a delay, and a body "fail" with status 500</summary>
         private sealed class HttpFarEnd : IDisposable
         {
             private readonly HttpListener m_Listener = new HttpListener();
 
-            public HttpFarEnd()
+            public HttpFarEnd(int delay = 0)
             {
                 Url = "http://127.0.0.1:" + DeviceHarness.FreePort() + "/";
                 m_Listener.Prefixes.Add(Url);
@@ -197,6 +268,8 @@ namespace FenriZa.Tests
                         var context = m_Listener.GetContext();
                         var body = new StreamReader(context.Request.InputStream).ReadToEnd();
                         Bodies.Add(body);
+                        Thread.Sleep(delay);
+                        context.Response.StatusCode = body == "fail" ? 500 : 200;
                         var reply = Encoding.UTF8.GetBytes(context.Request.HttpMethod + ":" + body);
                         context.Response.OutputStream.Write(reply, 0, reply.Length);
                         context.Response.Close();

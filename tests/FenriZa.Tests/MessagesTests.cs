@@ -90,7 +90,7 @@ namespace FenriZa.Tests
                 using (var connection = server.AcceptTcpClient())
                 {
                     WriteFrames(connection.GetStream());
-                    AssertEachFrameOnce(received, "one", "two", "three");
+                    AssertEachFrameOnce(received, "one", "two", "thré");
                 }
             }
             server.Stop();
@@ -104,7 +104,7 @@ namespace FenriZa.Tests
             using (var connection = new TcpClient("127.0.0.1", port))
             {
                 WriteFrames(connection.GetStream());
-                AssertEachFrameOnce(received, "one", "two", "three");
+                AssertEachFrameOnce(received, "one", "two", "thré");
             }
             listener.Stop();
         }
@@ -196,6 +196,39 @@ namespace FenriZa.Tests
         }
 
         [Fact]
+        public void AConnectionWhoseMessageAHandlerCannotTakeIsReportedLost()
+        {
+            var lost = new ManualResetEventSlim();
+            var port = DeviceHarness.FreePort();
+            var listener = new ServerListener();
+            listener.DataReceived += (sender, e) => throw new InvalidOperationException(e.Data);
+            listener.LostConnection += (sender, e) => lost.Set();
+            listener.Start(port);
+            using (var connection = new TcpClient("127.0.0.1", port))
+            {
+                Write(connection.GetStream(), "\u0001bad\u0002");
+                Assert.True(lost.Wait(DeviceHarness.Timeout));
+            }
+            listener.Stop();
+
+            lost.Reset();
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            using (var client = new ClientCommunicator { ClientConnection = new ClientConnection { HostName = "127.0.0.1", Port = ((IPEndPoint)server.LocalEndpoint).Port } })
+            {
+                client.DataReceived += (sender, e) => throw new InvalidOperationException(e.Data);
+                client.LostConnection += (sender, e) => lost.Set();
+                client.Start();
+                using (var connection = server.AcceptTcpClient())
+                {
+                    Write(connection.GetStream(), "\u0001bad\u0002");
+                    Assert.True(lost.Wait(DeviceHarness.Timeout));
+                }
+            }
+            server.Stop();
+        }
+
+        [Fact]
         public void DeviceManagerAddsUpdatesFindsFiltersAndRemoves()
         {
             var firstClient = new TcpClientWrapper(new TcpClient());
@@ -225,7 +258,7 @@ namespace FenriZa.Tests
             Assert.Equal("YWJj", Base64Encoding.ToBase64("abc"));
 
             Assert.Equal("a~1~b", new SegmentItem().MessageItem);
-            Assert.Equal("a`1`b", new ItemItem().MessageItem);
+            Assert.Equal("``1", new ItemItem().MessageItem);
             Assert.Equal("a#1#b", new SegmentListItem().MessageItem);
         }
 
@@ -250,14 +283,15 @@ namespace FenriZa.Tests
             stream.Flush();
         }
 
-        /// <summary>Two framed messages in one write, then one message split across two writes</summary>
+        /// <summary>Two framed messages in one write, then one message split across two writes inside a character</summary>
         private static void WriteFrames(Stream stream)
         {
             Write(stream, "\u0001one\u0002\u0001two\u0002");
             Thread.Sleep(200);
-            Write(stream, "\u0001thr");
+            var split = Encoding.UTF8.GetBytes("\u0001thré\u0002");
+            stream.Write(split, 0, 5);
             Thread.Sleep(200);
-            Write(stream, "ee\u0002");
+            stream.Write(split, 5, split.Length - 5);
         }
 
         private static void AssertEachFrameOnce(BlockingCollection<string> received, params string[] frames)
@@ -286,7 +320,7 @@ namespace FenriZa.Tests
 
         private sealed class ItemItem : BaseItemMessageItem
         {
-            protected override string BuildMessageItem() => BuildMessageItem("a", 1, "b");
+            protected override string BuildMessageItem() => BuildMessageItem(null, "", 1);
         }
 
         private sealed class SegmentListItem : BaseSegmentListMessageItem

@@ -175,7 +175,7 @@ namespace FenriZa.Common.Settings
 
         private void CreateFolder()
         {
-            if (!Directory.Exists(Path.GetDirectoryName(m_Filename)))
+            if (!string.IsNullOrEmpty(Path.GetDirectoryName(m_Filename)) && !Directory.Exists(Path.GetDirectoryName(m_Filename)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(m_Filename));
             }

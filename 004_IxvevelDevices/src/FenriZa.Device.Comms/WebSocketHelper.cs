@@ -17,7 +17,7 @@ namespace FenriZa.Device.Comms
         private const int SendChunkSize = 4096;
         private static readonly ILog s_Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private static CancellationToken m_CancellationToken;
-        private static readonly CancellationTokenSource m_CancellationTokenSource = new CancellationTokenSource();
+        private static CancellationTokenSource m_CancellationTokenSource;
 
         public static async Task SendMessageAsync(IClientCommunicator clientCommunicator,
             DeviceEndPointMessage deviceEndPointMessage, Action updateLastConnected, string deviceId)
@@ -42,6 +42,7 @@ namespace FenriZa.Device.Comms
                 using (var ws = new ClientWebSocket())
                 {
                     ws.Options.KeepAliveInterval = TimeSpan.FromMilliseconds(deviceEndPointMessage.Timeout);
+                    m_CancellationTokenSource = new CancellationTokenSource(deviceEndPointMessage.Timeout > 0 ? deviceEndPointMessage.Timeout : Timeout.Infinite);
                     m_CancellationToken = m_CancellationTokenSource.Token;
 
                     await ws.ConnectAsync(new Uri(deviceEndPointMessage.Address),
@@ -70,18 +71,27 @@ namespace FenriZa.Device.Comms
 
                         await ws.SendAsync(new ArraySegment<byte>(messageBuffer, offset, count),
                             WebSocketMessageType.Text, lastMessage, m_CancellationToken);
-                        
-                        var buffer = new byte[ReceiveChunkSize];
-                        var result = await ReceiveData(ws, stringResult, buffer);
                     }
+
+                    var buffer = new byte[ReceiveChunkSize];
+                    var decoder = Encoding.UTF8.GetDecoder();
+                    WebSocketReceiveResult result;
+                    do
+                    {
+                        result = await ReceiveData(ws, stringResult, buffer, decoder);
+                    }
+                    while (!result.EndOfMessage);
 
                     updateLastConnected();
 
                     SendMessages.SendDeviceEndPointMessage(clientCommunicator, deviceId, stringResult.ToString(),
                         deviceEndPointMessage.ReturnDeviceId, false);
 
-                    await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, string.Empty,
-                        CancellationToken.None);
+                    if (ws.State == WebSocketState.Open)
+                    {
+                        await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, string.Empty,
+                            CancellationToken.None);
+                    }
                 }
             }
             catch (Exception ex)
@@ -95,7 +105,7 @@ namespace FenriZa.Device.Comms
         }
 
         private static async Task<WebSocketReceiveResult> ReceiveData(ClientWebSocket ws, StringBuilder stringResult,
-            byte[] buffer)
+            byte[] buffer, Decoder decoder)
         {
             var result = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), m_CancellationToken);
             if (result.MessageType == WebSocketMessageType.Close)
@@ -105,7 +115,8 @@ namespace FenriZa.Device.Comms
             }
             else
             {
-                string str = Encoding.UTF8.GetString(buffer, 0, result.Count);
+                var chars = new char[decoder.GetCharCount(buffer, 0, result.Count)];
+                string str = new string(chars, 0, decoder.GetChars(buffer, 0, result.Count, chars, 0));
                 stringResult.Append(str);
             }
             return result;

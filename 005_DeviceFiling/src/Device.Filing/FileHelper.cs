@@ -35,6 +35,8 @@ namespace FenriZa.Device.Filing
 					var fileContents = Convert.FromBase64String(deviceEndPointMessage.Message);
 					var tempFile = string.Format(CultureInfo.InvariantCulture, @"{0}\{1}", tempFolder, Path.GetFileName(deviceEndPointMessage.Address));
 					File.WriteAllBytes(tempFile, fileContents);
+					if (File.Exists(deviceEndPointMessage.Address))
+						File.Delete(deviceEndPointMessage.Address);
 					File.Move(tempFile, deviceEndPointMessage.Address);
 
 					updateLastConnected();

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Reflection;
 using log4net;
 using log4net.Config;
@@ -19,7 +18,7 @@ namespace FenriZa.Device.Application
         {
             XmlConfigurator.Configure();
 
-            var deviceSettings = args.Length > 0 ? new DeviceSettings(Path.GetFullPath(args[0])) : new DeviceSettings();
+            var deviceSettings = args.Length > 0 ? new DeviceSettings(args[0]) : new DeviceSettings();
 
             using (var communication = new Communication(new ClientCommunicator(), deviceSettings))
             using (var log4NetManager = new Log4NetManager())

@@ -39,13 +39,16 @@ namespace Solnotec.PSES.Common
 
             if (values != null)
             {
+                string separator = string.Empty;
+
                 foreach (object value in values)
                 {
                     builder.AppendFormat(
                         CultureInfo.InvariantCulture, 
                         "{0}{1}", 
-                        builder.Length > 0 ? this.Separator : string.Empty, 
+                        separator, 
                         value);
+                    separator = this.Separator;
                 }
             }
 

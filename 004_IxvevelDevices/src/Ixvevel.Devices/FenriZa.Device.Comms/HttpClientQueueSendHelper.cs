@@ -39,6 +39,7 @@ namespace FenriZa.Device.Comms
                     var data = Encoding.UTF8.GetString(Convert.FromBase64String(deviceEndPointMessage.Message));
                     s_Log.Info(data);
                     var result = await client.PostAsync($"{deviceEndPointMessage.Address}:{deviceEndPointMessage.Port}", new StringContent(data));
+                    result.EnsureSuccessStatusCode();
                     returnValue = await result.Content.ReadAsStringAsync();
                     updateLastConnected();
                     SendMessages.SendDeviceEndPointMessage(clientCommunicator, deviceId, string.Empty, deviceEndPointMessage.ReturnDeviceId, false);

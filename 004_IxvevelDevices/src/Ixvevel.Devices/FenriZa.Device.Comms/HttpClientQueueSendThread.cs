@@ -44,11 +44,12 @@ namespace FenriZa.Device.Comms
                 case "HTTPCLIENTQUEUESEND":
                     lock (m_ThreadLock)
                     {
-                        if (!m_ThreadManager.MaxThreadsReached)
+                        while (m_ThreadManager.MaxThreadsReached)
                         {
-                            m_ThreadManager.Increase();
-                            ThreadPool.QueueUserWorkItem(o=> Run((DeviceEndPointMessage)o), deviceEndPointMessage);
+                            Monitor.Wait(m_ThreadLock);
                         }
+                        m_ThreadManager.Increase();
+                        ThreadPool.QueueUserWorkItem(o=> Run((DeviceEndPointMessage)o), deviceEndPointMessage);
                     }
                     break;
                 default:
@@ -75,6 +76,7 @@ namespace FenriZa.Device.Comms
                 lock (m_ThreadLock)
                 {
                     m_ThreadManager.Decrease();
+                    Monitor.Pulse(m_ThreadLock);
                 }
             }
         }

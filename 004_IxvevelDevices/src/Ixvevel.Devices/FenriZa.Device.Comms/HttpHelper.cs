@@ -43,7 +43,7 @@ namespace FenriZa.Device.Comms
                     request.ContentType = "application/json";
                     request.Method = "POST";
 
-                    var data = System.Text.Encoding.ASCII.GetBytes(deviceEndPointMessage.Message);
+                    var data = System.Text.Encoding.UTF8.GetBytes(deviceEndPointMessage.Message);
                     request.ContentLength = data.Length;
 
                     using (Stream stream = request.GetRequestStream())
@@ -54,7 +54,7 @@ namespace FenriZa.Device.Comms
 
                 using (var response = (HttpWebResponse)request.GetResponse())
                 {
-                    if (response.StatusCode != HttpStatusCode.OK)
+                    if ((int)response.StatusCode < 200 || (int)response.StatusCode > 299)
                     {
                         s_Log.Error($"Request failed. Received HTTP {response.StatusCode}");
                     }

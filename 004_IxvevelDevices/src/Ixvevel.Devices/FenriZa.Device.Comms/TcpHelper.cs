@@ -1,6 +1,7 @@
 using FenriZa.Client.Messages;
 using log4net;
 using System;
+using System.IO;
 using System.Net.Sockets;
 using System.Text;
 using Solnotec.Core.Communication.Interfaces;
@@ -43,8 +44,14 @@ namespace FenriZa.Device.Comms
                         stream.Write(data, 0, data.Length);
 
                         // listen for the response
-                        var readLength = stream.Read(resultBytes, 0, resultBytes.Length);
-                        var result = Encoding.UTF8.GetString(resultBytes, 0, readLength);
+                        var response = new MemoryStream();
+                        do
+                        {
+                            var readLength = stream.Read(resultBytes, 0, resultBytes.Length);
+                            response.Write(resultBytes, 0, readLength);
+                        }
+                        while (stream.DataAvailable);
+                        var result = Encoding.UTF8.GetString(response.ToArray());
                         if (!string.IsNullOrEmpty(result))
                         {
                             updateLastConnected();

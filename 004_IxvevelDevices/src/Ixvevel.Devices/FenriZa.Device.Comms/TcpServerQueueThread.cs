@@ -43,7 +43,7 @@ namespace FenriZa.Device.Comms
 
             StopTcpServer();
             StartTcpServer(deviceEndPointMessage);
-            Initialised = true;
+            Initialised = m_TcpListener != null;
         }
 
         protected override void Process(DeviceEndPointMessage deviceEndPointMessage)
@@ -97,7 +97,7 @@ namespace FenriZa.Device.Comms
                     }
                 }
                 m_UpdateLastConnected();
-                SendMessages.SendDeviceEndPointMessage(m_ClientCommunicator, m_DeviceId, returnMessage, deviceEndPointMessage.ReturnDeviceId, false);
+                SendMessages.SendDeviceEndPointMessage(m_ClientCommunicator, m_DeviceId, returnMessage, deviceEndPointMessage.ReturnDeviceId, !string.IsNullOrEmpty(returnMessage));
             }
             catch (Exception er)
             {
@@ -107,14 +107,14 @@ namespace FenriZa.Device.Comms
             }
         }
 
-        private void ReadData()
+        private void ReadData(TcpClient client)
         {
             try
             {
-                var stream = m_Client.GetStream();
-                while (m_IsRunning)
+                var stream = client.GetStream();
+                while (m_IsRunning && client == m_Client)
                 {
-                    if (m_Client.Available > 0)
+                    if (client.Available > 0)
                     {
                         var bytes = new byte[1024];
                         var bytesRead = stream.Read(bytes, 0, bytes.Length);
@@ -124,6 +124,11 @@ namespace FenriZa.Device.Comms
                         {
                             m_ResponseQueue.Enqueue(messageString);
                         }
+                    }
+                    else if (client.Client.Poll(0, SelectMode.SelectRead) && client.Available == 0)
+                    {
+                        Interlocked.CompareExchange(ref m_Client, null, client);
+                        client.Close();
                     }
                     Thread.Sleep(100);
                 }
@@ -146,22 +151,26 @@ namespace FenriZa.Device.Comms
             catch (Exception er)
             {
                 s_Log.Fatal("Starting TcpServer", er);
+                m_TcpListener = null;
             }
         }
 
         private void DoAcceptTcpClientCallback(IAsyncResult ar)
         {
             var listener = (TcpListener)ar.AsyncState;
+            TcpClient client;
             try
             {
-                m_Client = listener.EndAcceptTcpClient(ar);
+                client = listener.EndAcceptTcpClient(ar);
+                m_Client = client;
+                listener.BeginAcceptTcpClient(DoAcceptTcpClientCallback, listener);
             }
             catch (Exception er)
             {
                 s_Log.Fatal("Accepting tcp client", er);
                 return;
             }
-            ThreadPool.QueueUserWorkItem(o=> ReadData());
+            ThreadPool.QueueUserWorkItem(o=> ReadData(client));
         }
 
         private void StopTcpServer()

@@ -20,6 +20,7 @@ namespace Solnotec.Core.Communication.Client
         private TcpClient                 m_Client;
         private byte[]            m_Buffer           = new byte[4096];
         private StringBuilder     m_Data             = new StringBuilder();
+        private Decoder           m_Decoder          = Encoding.UTF8.GetDecoder();
         private bool              m_Stopping         = false;
 
         #endregion
@@ -198,7 +199,8 @@ namespace Solnotec.Core.Communication.Client
 
                     if(bytes > 0)
                     {
-                        string data = Encoding.UTF8.GetString(m_Buffer, 0, bytes);
+                        char[] chars = new char[Encoding.UTF8.GetMaxCharCount(bytes)];
+                        string data = new string(chars, 0, m_Decoder.GetChars(m_Buffer, 0, bytes, chars, 0));
 
                         if(!string.IsNullOrEmpty(data))
                         {
@@ -247,6 +249,12 @@ namespace Solnotec.Core.Communication.Client
                 catch(IOException)
                 {
                     OnLostConnection();
+                }
+                catch(Exception exception)
+                {
+                    Trace.TraceError("ReadCallback: {0}", exception.Message);
+                    if(!m_Stopping)
+                        OnLostConnection();
                 }
             }
         }

@@ -20,6 +20,8 @@ namespace Solnotec.Core.Communication.Server
 
         public StringBuilder     ClientData = new StringBuilder();
 
+        public Decoder           Decoder    = Encoding.UTF8.GetDecoder();
+
         #endregion
     }
 }

@@ -21,6 +21,8 @@ namespace Solnotec.Core.Communication.Server
 
         private static readonly ILog s_Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
+        private const int MaxClientDataLength = 10 * 1024 * 1024;
+
         #endregion
 
         #region Private members
@@ -124,7 +126,8 @@ namespace Solnotec.Core.Communication.Server
                 {
                     Trace.WriteLine(String.Format(CultureInfo.InvariantCulture, "AcceptCallback : {0}", ex));
                     s_Log.Error("AcceptCallback", ex);
-                    m_Server.BeginAcceptTcpClient(AcceptCallback, null);
+                    if(m_Server != null && state.Client == null)
+                        m_Server.BeginAcceptTcpClient(AcceptCallback, null);
                 }
             }
         }
@@ -146,12 +149,19 @@ namespace Solnotec.Core.Communication.Server
 
                         if(bytes > 0)
                         {
-                            string data = Encoding.UTF8.GetString(state.Buffer, 0, bytes);
+                            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(bytes)];
+                            string data = new string(chars, 0, state.Decoder.GetChars(state.Buffer, 0, bytes, chars, 0));
 
                             if(!string.IsNullOrEmpty(data))
                             {
                                 state.ClientData.Append(data);
-                                data = state.ClientData.ToString();
+                                if(data.IndexOf("\u0002", StringComparison.OrdinalIgnoreCase) > -1)
+                                    data = state.ClientData.ToString();
+                                else if(state.ClientData.Length > MaxClientDataLength)
+                                {
+                                    s_Log.Error("No end of message received, discarding the data received so far");
+                                    state.ClientData.Clear();
+                                }
 
                                 if(data.IndexOf("\u0001", StringComparison.OrdinalIgnoreCase) > -1 && data.IndexOf("\u0002", StringComparison.OrdinalIgnoreCase) > -1)
                                 {
@@ -211,6 +221,7 @@ namespace Solnotec.Core.Communication.Server
             catch(Exception generalException)
             {
                 s_Log.Error("ReadCallback", generalException);
+                OnLostConnection(state);
             }
         }
 

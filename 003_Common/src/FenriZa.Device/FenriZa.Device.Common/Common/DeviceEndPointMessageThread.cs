@@ -103,7 +103,14 @@ namespace FenriZa.Device.Common
                     }
                     if (deviceEndPointMessage != null)
                     {
-                        Process(deviceEndPointMessage);
+                        try
+                        {
+                            Process(deviceEndPointMessage);
+                        }
+                        catch (Exception e)
+                        {
+                            s_Log.Fatal("Processing message", e);
+                        }
                     }
                     else
                     {
