@@ -115,7 +115,7 @@ namespace FenriZa.Device.Comms
             }
             else
             {
-                var chars = new char[decoder.GetCharCount(buffer, 0, result.Count)];
+                var chars = new char[Encoding.UTF8.GetMaxCharCount(result.Count)];
                 string str = new string(chars, 0, decoder.GetChars(buffer, 0, result.Count, chars, 0));
                 stringResult.Append(str);
             }
