@@ -216,23 +216,23 @@ namespace FenriZa.Client.Messages
 
             SkinInformationEventArgs skinInformationEventArgs = new SkinInformationEventArgs();
             skinInformationEventArgs.Styles = new List<StyleEntity>();
-            var tab = '`';
-            var coma = '~';
-            var hash = '^';
+            var backtick = '`';
+            var tilde = '~';
+            var caret = '^';
             for (int i = 1; i < parsedData.Length; i++)
             {
                 var styleGroup = parsedData[i];
-                var splitOut = styleGroup.Split(hash);
+                var splitOut = styleGroup.Split(caret);
 
                 var styleId = Convert.ToInt32(splitOut[0], CultureInfo.InvariantCulture);
 
-                var records = splitOut[1].Split(tab);
+                var records = splitOut[1].Split(backtick);
 
                 StyleEntity styleEntity = new StyleEntity(styleId);
 
                 foreach (var record in records)
                 {
-                    var fields = record.Split(coma);
+                    var fields = record.Split(tilde);
                     styleEntity.StyleItems.Add(new StyleItemEntity()
                     {
                         Name = fields[0],
@@ -338,12 +338,12 @@ namespace FenriZa.Client.Messages
             List<ScreenLayoutEntity> controls = new List<ScreenLayoutEntity>();
 
             var backtick = '`';
-            var asc = '~';
+            var tilde = '~';
             var hash = '#';
             var screenItems = screenLayoutData.Split(backtick);
             foreach (var screenItem in screenItems)
             {
-                var controlItems = screenItem.Split(asc);
+                var controlItems = screenItem.Split(tilde);
                 if (controlItems.Length == ScreenLayoutControlItems)
                 {
                     var control = new ScreenLayoutEntity();
@@ -353,7 +353,7 @@ namespace FenriZa.Client.Messages
                     control.Row = Convert.ToInt32(controlItems[ScreenLayoutRowPosition], CultureInfo.InvariantCulture);
                     control.ColumnSpan = Convert.ToInt32(controlItems[ScreenLayoutColumnSpanPosition], CultureInfo.InvariantCulture);
                     control.RowSpan = Convert.ToInt32(controlItems[ScreenLayoutRowSpanPosition], CultureInfo.InvariantCulture);
-                    control.Text = (controlItems[ScreenLayoutTextPosition]);
+                    control.Text = controlItems[ScreenLayoutTextPosition];
                     control.ControlAction = (ControlAction)Enum.Parse(typeof(ControlAction), controlItems[ScreenLayoutControlActionPosition], ignoreCase: true);
                     control.ReturnVariables = new List<string>();
                     foreach (var returnVariable in controlItems[ScreenLayoutReturnVariablesPosition].Split(hash))
@@ -364,7 +364,7 @@ namespace FenriZa.Client.Messages
                         }
                     }
                     control.StyleId = Convert.ToInt32(controlItems[ScreenLayoutStyleIdPosition], CultureInfo.InvariantCulture);
-                    control.Name = (controlItems[ScreenLayoutNamePosition]);
+                    control.Name = controlItems[ScreenLayoutNamePosition];
 
                     control.ProcessId = Convert.ToInt32(controlItems[ScreenLayoutProcessIdPosition]);
                     control.TabIndex = Convert.ToInt32(controlItems[ScreenLayoutTabIndexPosition]);
