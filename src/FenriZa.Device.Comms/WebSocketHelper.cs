@@ -16,8 +16,8 @@ namespace FenriZa.Device.Comms
         private const int ReceiveChunkSize = 4096;
         private const int SendChunkSize = 4096;
         private static readonly ILog s_Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-        private static CancellationToken m_CancellationToken;
-        private static CancellationTokenSource m_CancellationTokenSource;
+        private static CancellationToken s_CancellationToken;
+        private static CancellationTokenSource s_CancellationTokenSource;
 
         public static async Task SendMessageAsync(IClientCommunicator clientCommunicator,
             DeviceEndPointMessage deviceEndPointMessage, Action updateLastConnected, string deviceId)
@@ -42,11 +42,11 @@ namespace FenriZa.Device.Comms
                 using (var ws = new ClientWebSocket())
                 {
                     ws.Options.KeepAliveInterval = TimeSpan.FromMilliseconds(deviceEndPointMessage.Timeout);
-                    m_CancellationTokenSource = new CancellationTokenSource(deviceEndPointMessage.Timeout > 0 ? deviceEndPointMessage.Timeout : Timeout.Infinite);
-                    m_CancellationToken = m_CancellationTokenSource.Token;
+                    s_CancellationTokenSource = new CancellationTokenSource(deviceEndPointMessage.Timeout > 0 ? deviceEndPointMessage.Timeout : Timeout.Infinite);
+                    s_CancellationToken = s_CancellationTokenSource.Token;
 
                     await ws.ConnectAsync(new Uri(deviceEndPointMessage.Address),
-                        m_CancellationToken);
+                        s_CancellationToken);
 
                     if (ws.State != WebSocketState.Open)
                     {
@@ -70,7 +70,7 @@ namespace FenriZa.Device.Comms
                         }
 
                         await ws.SendAsync(new ArraySegment<byte>(messageBuffer, offset, count),
-                            WebSocketMessageType.Text, lastMessage, m_CancellationToken);
+                            WebSocketMessageType.Text, lastMessage, s_CancellationToken);
                     }
 
                     var buffer = new byte[ReceiveChunkSize];
@@ -107,7 +107,7 @@ namespace FenriZa.Device.Comms
         private static async Task<WebSocketReceiveResult> ReceiveData(ClientWebSocket ws, StringBuilder stringResult,
             byte[] buffer, Decoder decoder)
         {
-            var result = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), m_CancellationToken);
+            var result = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), s_CancellationToken);
             if (result.MessageType == WebSocketMessageType.Close)
             {
                 await ws.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty,
