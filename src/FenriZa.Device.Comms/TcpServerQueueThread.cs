@@ -87,8 +87,7 @@ namespace FenriZa.Device.Comms
                         var messageBytes = Convert.FromBase64String(deviceEndPointMessage.Message);
                         s_Log.Info(System.Text.Encoding.Default.GetString(messageBytes));
                         var stream = m_Client.GetStream();
-                        var bytes = Convert.FromBase64String(deviceEndPointMessage.Message);
-                        stream.Write(bytes, 0, bytes.Length);
+                        stream.Write(messageBytes, 0, messageBytes.Length);
                     }
                     else
                     {
