@@ -42,7 +42,7 @@ namespace Solnotec.PSES.Common
 
         public const string Period = ".";
 
-        public const char Comma = (char)',';
+        public const char Comma = ',';
 
         public const string Hash = "#";
 
