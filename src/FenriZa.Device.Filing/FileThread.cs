@@ -40,7 +40,7 @@ namespace FenriZa.Device.Filing
 			}
 		}
 
-		private readonly Solnotec.Core.Communication.Interfaces.IClientCommunicator m_ClientCommunicator;
+		private readonly IClientCommunicator m_ClientCommunicator;
 		private readonly string m_DeviceId;
 		private readonly string m_TempFolder;
 	}
